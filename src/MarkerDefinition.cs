@@ -4,8 +4,6 @@ using PlugInInterfaces;
 using BelneVel.KRCModel;
 using BelneVel.KRCModel.Robot;
 using BelneVel.KRCModel.Robot.Variables;
-using BelneVel.KRCModel.Robot.Programs;
-using BelneVel.KRLNet;
 
 
 namespace BelneVel.KRCListMonitor
