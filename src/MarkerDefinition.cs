@@ -748,7 +748,7 @@ namespace BelneVel.KRCListMonitor
 			}
 			else
 			{
-				return this.values[gridRow + this.lowerBound - 2];
+				return this.values[gridRow - 1];
 			}
 		}
 
