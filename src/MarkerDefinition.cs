@@ -129,26 +129,19 @@ namespace BelneVel.KRCListMonitor
 		/// </summary>
 		private void OnChanged(object sender, System.EventArgs ea)
 		{
-			VariableInfo vi;
-			string s;
-			string s1;
+			string bits;
 			int i;
-			string s2;
-			KLMDataChangedEventArgs e;
 			KLMDataChangedEventHandler handler;
 
-			vi = (VariableInfo) sender;
-			s = vi.RawValue.ToString();
-			s1 = s.Trim(new char[]{'\'', 'B'});
-			i = s1.IndexOf('1');
+			bits = ((VariableInfo) sender).RawValue.ToString().Trim(new char[]{'\'', 'B'});
+			i = bits.IndexOf('1');
 			if(i >= 0)
 			{
 				// A failed reset is ignored, so a marker that cannot be cleared keeps the column
 				// from reloading.
 				try
 				{
-					s2 = "$CYCFLAG_CHANGED[" + (i + 1).ToString() + "]";
-					robot.KRLVariables[s2].RawValue = "FALSE";
+					robot.KRLVariables["$CYCFLAG_CHANGED[" + (i + 1).ToString() + "]"].RawValue = "FALSE";
 				}
 				catch
 				{
@@ -156,9 +149,8 @@ namespace BelneVel.KRCListMonitor
 			}
 			else
 			{
-				e = new KLMDataChangedEventArgs(col, null);
 				handler = this.KLMDataChanged;
-				if(null != handler) handler(this, e);
+				if(null != handler) handler(this, new KLMDataChangedEventArgs(col, null));
 			}
 		}
 
@@ -311,24 +303,17 @@ namespace BelneVel.KRCListMonitor
 		/// </summary>
 		private void OnChanged(object sender, System.EventArgs ea)
 		{
-			VariableInfo vi;
-			string s;
-			string s1;
+			string bits;
 			int i;
-			string s2;
-			KLMDataChangedEventArgs e;
 			KLMDataChangedEventHandler handler;
 
-			vi = (VariableInfo) sender;
-			s = vi.RawValue.ToString();
-			s1 = s.Trim(new char[]{'\'', 'B'});
-			i = s1.IndexOf('1');
+			bits = ((VariableInfo) sender).RawValue.ToString().Trim(new char[]{'\'', 'B'});
+			i = bits.IndexOf('1');
 			if(i >= 0)
 			{
 				try
 				{
-					s2 = "$CYCFLAG_CHANGED[" + (i + 1).ToString() + "]";
-					robot.KRLVariables[s2].RawValue = "FALSE";
+					robot.KRLVariables["$CYCFLAG_CHANGED[" + (i + 1).ToString() + "]"].RawValue = "FALSE";
 				}
 				catch
 				{
@@ -336,9 +321,8 @@ namespace BelneVel.KRCListMonitor
 			}
 			else
 			{
-				e = new KLMDataChangedEventArgs(col, null);
 				handler = this.KLMDataChanged;
-				if(null != handler) handler(this, e);
+				if(null != handler) handler(this, new KLMDataChangedEventArgs(col, null));
 			}
 		}
 
@@ -793,24 +777,18 @@ namespace BelneVel.KRCListMonitor
 
 		private void OnChanged(object sender, System.EventArgs ea)
 		{
-			VariableInfo vi;
-			string s;
-			string s1;
+			string bits;
 			int i;
-			string s2;
-			KLMDataChangedEventArgs e;
 			KLMDataChangedEventHandler handler;
 
-			vi = (VariableInfo) sender;
-			s = vi.RawValue.ToString();
-			s1 = s.Trim(new char[]{'\'', 'B'});
+			bits = ((VariableInfo) sender).RawValue.ToString().Trim(new char[]{'\'', 'B'});
 
 			// Slot 0 is taken by the FB_ONL flag, so only upperBound - lowerBound flags fit after
 			// it. The loop therefore stops at upperBound - 1. With bounds 1 to 4 there are four
 			// slots: slot 0 holds FB_ONL and slots 1 to 3 hold flags 1 to 3.
 			for(i = this.lowerBound; i <= this.upperBound - 1; i++)
 			{
-				if(s1[i - 1] == '1')
+				if(bits[i - 1] == '1')
 				{
 					this.values[i - this.lowerBound + 1] = "TRUE";
 				}
@@ -822,7 +800,7 @@ namespace BelneVel.KRCListMonitor
 
 			// With the default index of 254, the bit string must have at least 254 characters, or
 			// indexing past its end throws.
-			if(s1[indexFbOnl - 1] == '1')
+			if(bits[indexFbOnl - 1] == '1')
 			{
 				this.values[0] = "TRUE";
 			}
@@ -834,14 +812,12 @@ namespace BelneVel.KRCListMonitor
 			// This sets the first change marker after every refresh. Where the definition columns
 			// listen on $CYCFLAG_CHANGED[], they see it set, reset it, and reload once every
 			// marker is clear.
-			s2 = "$CYCFLAG_CHANGED[1]";
-			robot.KRLVariables[s2].RawValue = "TRUE";
+			robot.KRLVariables["$CYCFLAG_CHANGED[1]"].RawValue = "TRUE";
 
 			// The event passes the live values array itself, so listeners see it change on the
 			// next refresh.
-			e = new KLMDataChangedEventArgs(col, values);
 			handler = this.KLMDataChanged;
-			if(null != handler) handler(this, e);
+			if(null != handler) handler(this, new KLMDataChangedEventArgs(col, values));
 		}
 
 
