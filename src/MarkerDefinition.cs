@@ -567,20 +567,20 @@ namespace BelneVel.KRCListMonitor
 
 		public object GetValue(int gridRow)
 		{
-			string temp;
+			string textKey;
 			string s;
 			
 			// Every '#' in the key becomes the flag number. For example, key "Text#" gives
 			// "Text254" on row 1 with the default FB_ONL index.
 			if(gridRow == 1)
 			{
-				temp = this.key.Replace("#", this.indexFbOnl.ToString());
+				textKey = this.key.Replace("#", this.indexFbOnl.ToString());
 			}
 			else
 			{
-				temp = this.key.Replace("#", (gridRow + this.lowerBound - 2).ToString());
+				textKey = this.key.Replace("#", (gridRow + this.lowerBound - 2).ToString());
 			}
-			s = this.krcModel.UserText.GetConfigString(this.module, temp);
+			s = this.krcModel.UserText.GetConfigString(this.module, textKey);
 			// An empty stored text falls back to the configured default, so a text that was
 			// cleared shows the default again.
 			if(s.Equals(""))
@@ -593,19 +593,19 @@ namespace BelneVel.KRCListMonitor
 
 		public bool SetValue(int gridRow, object val)
 		{
-			string temp;
+			string textKey;
 			
 			if(gridRow == 1)
 			{
-				temp = this.key.Replace("#", this.indexFbOnl.ToString());
+				textKey = this.key.Replace("#", this.indexFbOnl.ToString());
 			}
 			else
 			{
-				temp = this.key.Replace("#", (gridRow + this.lowerBound - 2).ToString());
+				textKey = this.key.Replace("#", (gridRow + this.lowerBound - 2).ToString());
 			}
 			// The text is trimmed before storing; the row mapping must match GetValue so each row
 			// reads back what it wrote.
-			return this.krcModel.UserText.SetConfigString(val.ToString().Trim(), this.module, temp);
+			return this.krcModel.UserText.SetConfigString(val.ToString().Trim(), this.module, textKey);
 		}
 
 		
